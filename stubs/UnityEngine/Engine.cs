@@ -11,14 +11,14 @@ namespace UnityEngine
     public static class Engine
     {
         /// <summary>A frame lasts 1/60 s.</summary>
-        public const float FrameTime = 1f / 60f;
+        internal const float FrameTime = 1f / 60f;
 
         /// <summary>Builders of the scenes by name: each makes every object and sets every field.</summary>
         public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
 
         internal static readonly List<GameObject> Objects = new List<GameObject>();
         internal static string PendingScene;
-        public static string SceneName { get; private set; }
+        internal static string SceneName { get; private set; }
         public static bool QuitCalled { get; internal set; }
 
         static bool _building;

@@ -6,10 +6,10 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+    public enum ForceMode { Acceleration, VelocityChange }
+    public enum RigidbodyInterpolation { None, Interpolate }
     public enum CollisionDetectionMode { Discrete, Continuous }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { Collide, Ignore }
 
     public struct LayerMask
     {
@@ -76,10 +76,9 @@ namespace UnityEngine
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public void MovePosition(Vector3 position) => this.position = position;
 
-        /// <summary>With the mass of 1: VelocityChange and Impulse add the force to the velocity,
-        /// Acceleration and Force add it times the step.</summary>
+        /// <summary>VelocityChange adds the force to the velocity, Acceleration adds it times the step.</summary>
         public void AddForce(Vector3 force, ForceMode mode) =>
-            velocity += mode == ForceMode.VelocityChange || mode == ForceMode.Impulse ? force : force * Time.fixedDeltaTime;
+            velocity += mode == ForceMode.VelocityChange ? force : force * Time.fixedDeltaTime;
     }
 
     public static class Physics
