@@ -116,7 +116,7 @@ namespace UnityEngine
                 AwakeTree(child.gameObject);
         }
 
-        static MonoBehaviour[] Live() => Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.enabled).ToArray();
+        static MonoBehaviour[] Live() => Object.FindObjectsOfType<MonoBehaviour>();
 
         static bool IsLive(MonoBehaviour behaviour) => behaviour.enabled && behaviour.gameObject.activeInHierarchy;
 
