@@ -126,11 +126,10 @@ namespace UnityEngine
 
     public sealed class Texture2D : Object
     {
-        Color32[] _pixels;
         public FilterMode filterMode;
         public TextureWrapMode wrapMode;
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) { }
-        public void SetPixels32(Color32[] colors) => _pixels = colors;
+        public void SetPixels32(Color32[] colors) { }
         public void Apply() { }
     }
 }
