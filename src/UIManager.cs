@@ -161,8 +161,8 @@ public sealed class UIManager : MonoBehaviour
             // The checkpoint flag is 1 only after a dialogue has been closed. OnPlay, ToMenu and
             // ShowVictory reset it to 0, but Restart does not, so restarting after the dialogue
             // spawns the player at the checkpoint.
-            bool deaded = PlayerPrefs.GetInt(CheckpointKey, 0) == 1;
-            if (deaded && CheckpointPoint != null)
+            bool checkpointReached = PlayerPrefs.GetInt(CheckpointKey, 0) == 1;
+            if (checkpointReached && CheckpointPoint != null)
             {
                 _needTeleport = true;
                 _teleportPos = CheckpointPoint.position;
