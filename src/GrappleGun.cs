@@ -118,12 +118,12 @@ public sealed class GrappleGun : MonoBehaviour
         if (Physics.Raycast(ray, out var hit, МаксДистанция, GrappleMask, QueryTriggerInteraction.Ignore))
         {
             // Точка привязки: отступ ОтступЗацепа от поверхности в сторону игрока.
-            var toAnchor = transform.position - hit.point;
-            float mag = toAnchor.magnitude;
+            var toPlayer = transform.position - hit.point;
+            float mag = toPlayer.magnitude;
             // If the hit point is almost at the player's position there is no direction to step
             // back along, so the anchor stays on the surface.
             _anchor = mag > 0.001f
-                ? hit.point + (toAnchor / mag) * ОтступЗацепа
+                ? hit.point + (toPlayer / mag) * ОтступЗацепа
                 : hit.point;
             _ropeLength = Vector3.Distance(transform.position, _anchor);
 
