@@ -381,8 +381,8 @@ public sealed class PlayerController : MonoBehaviour
 
         // This is the squared speed, so 0.5 here means a real speed of about 0.71, while the
         // camera bob checks the plain speed against 0.5.
-        float horizontalSpeed = new Vector2(_rb.velocity.x, _rb.velocity.z).sqrMagnitude;
-        if (horizontalSpeed < 0.5f)
+        float horizontalSpeedSqr = new Vector2(_rb.velocity.x, _rb.velocity.z).sqrMagnitude;
+        if (horizontalSpeedSqr < 0.5f)
         {
             _stepTimer = 0f;
             return;
